@@ -1,0 +1,23 @@
+using UnityEngine;
+
+namespace Fenvaria {
+	public class AnimAngle : GenericPropertyAnim<float> {
+		public AnimAngle(object target, string property, float v0, float v1, float duration, EasingEquations.Equation eq = EasingEquations.Equation.Linear) {
+			SetTarget(target, property);
+			SetValues(v0, v1, duration);
+			Easing = eq;
+		}
+		public AnimAngle(object target, string property, float t0, float v0, float t1, float v1, EasingEquations.Equation eq = EasingEquations.Equation.Linear) {
+			SetTarget(target, property);
+			SetValues(t0, v0, t1, v1);
+			Easing = eq;
+		}
+		/// <summary>
+		/// Mathf.LerpAngle takes the shorter way round 360 degrees: 350 to 10 at f 0.5 gives 0, not
+		/// 180.
+		/// </summary>
+		protected override float Lerp(float a, float b, float f) {
+			return Mathf.LerpAngle(a, b, f);
+		}
+	}
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace Fenvaria
+{
+    public class UiPresenter : MonoBehaviour
+    {
+        void Start()
+        {
+        }
+
+        void Update()
+        {
+        }
+    }
+}
