@@ -167,6 +167,7 @@ public class Main : MonoBehaviour {
 
     void Awake() {
         instance = this;
+        Tr.LoadFromTextAsset("Language");
         
         machine = new Fenvaria.ObjectStateMachine<Main>(this);
         

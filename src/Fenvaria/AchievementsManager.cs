@@ -8,7 +8,8 @@ namespace Fenvaria {
 public class AchievementsManager : MonoBehaviour {
 
     public enum Message {
-        Achieved
+        Achieved,
+        Loaded
     }
 
     /// <summary>
@@ -46,6 +47,13 @@ public class AchievementsManager : MonoBehaviour {
         foreach (var a in achievements) {
             a.Awake();
         }
+    }
+
+    /// <summary>
+    /// Tell listeners that the achievements have loaded.
+    /// </summary>
+    private void Start() {
+        Notify(Message.Loaded);
     }
 
     /// <summary>

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 
 namespace Fenvaria {
 	public class BoolToToggleView : MonoBehaviour {

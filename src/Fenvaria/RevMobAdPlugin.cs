@@ -5,6 +5,20 @@ using RevMobAds;
 
 namespace Fenvaria
 {
+	public class RevMobAdPlugin : AdPlugin
+	{
+		public static RevMobAdPlugin instance = new RevMobAdPlugin ();
+
+		public RevMobAdPlugin () : base ("revmob")
+		{
+		}
+
+		public override Procedure RefillProvider (AdProvider provider)
+		{
+			return new ProcedureRevMobRefillFullscreen (provider);
+		}
+	}
+
 	public class RevMobFullscreenAdUnit : AdUnit
 	{
 		public readonly RevMobFullscreen fullscreen;
