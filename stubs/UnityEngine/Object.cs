@@ -89,6 +89,10 @@ namespace UnityEngine {
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
         public Component AddComponent(Type type) {
+            if (typeof(Transform).IsAssignableFrom(type)) {
+                if (type == typeof(RectTransform)) MakeRectTransform();
+                return _transform;
+            }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true)) {
                 if (req.m_Type0 == typeof(RectTransform)) {
                     MakeRectTransform();
