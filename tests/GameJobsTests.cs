@@ -39,7 +39,7 @@ public class GameJobsTests : GameTest {
         PlayRun(4);
         Assert.True(Shown("GameoverPage"));
         Assert.True(player.score >= 2);
-        Assert.True(player.meters > main.track.firstPart.length);
+        Assert.True(main.track.parts.IndexOf(player.GetSafePosition().trackPart) >= 4);
         Assert.Equal(player.score, main.settings.Get<int>("highscore"));
         Assert.Equal(Mathf.RoundToInt(player.meters), main.settings.Get<int>("longestrun"));
         Assert.Contains("Game/Run.Distance", output.ToString());

@@ -42,6 +42,7 @@ public abstract class GameTest : IDisposable {
         Console.SetOut(_console);
         if (_server != null) _server.Stop();
         Directory.Delete(_dir, true);
+        Assert.Empty(Engine.errors);
     }
 
     protected void StartGame() {
@@ -92,6 +93,7 @@ public abstract class GameTest : IDisposable {
 
     /// <summary>Runs to the end of the part that the player is on, and taps there.</summary>
     protected void Turn() {
+        Assert.True(player.gameObject.activeSelf, "the player fell before the turn");
         var part = main.track.parts.Find(p => p.direction == player.transform.forward && p.Contains(player.transform.position));
         while (player.gameObject.activeSelf && Vector3.Dot(player.transform.position - part.transform.position, part.direction) < part.length) {
             host.Frame();

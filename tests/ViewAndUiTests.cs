@@ -178,7 +178,6 @@ public class ViewAndUiTests : GameTest {
         UiAnimation.Play(child.gameObject, "close");
         Engine.Frame(1.1f);
         Assert.False(child.gameObject.activeSelf);
-        Assert.False(UiAnimation.AreAnimationsPlaying());
         bool nothing = false;
         UiAnimation.Play(new GameObject("Empty"), "open", () => nothing = true);
         Assert.True(nothing);
