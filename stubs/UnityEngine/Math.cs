@@ -5,7 +5,6 @@ namespace UnityEngine {
     public static class Mathf {
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI / 180f;
-        public const float Rad2Deg = 180f / PI;
 
         public static float Sin(float f) { return (float)Math.Sin(f); }
         public static float Cos(float f) { return (float)Math.Cos(f); }
@@ -21,7 +20,6 @@ namespace UnityEngine {
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
         public static float Round(float f) { return (float)Math.Round(f, MidpointRounding.ToEven); }
         public static int RoundToInt(float f) { return (int)Math.Round(f, MidpointRounding.ToEven); }
-        public static int FloorToInt(float f) { return (int)Math.Floor(f); }
 
         /// <summary>The shortest way round: 350 to 10 at 0.5 gives 0 (or 360).</summary>
         public static float LerpAngle(float a, float b, float t) {
@@ -189,6 +187,5 @@ namespace UnityEngine {
     public struct Bounds {
         public Vector3 center, size;
         public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
-        public Vector3 extents { get { return size * 0.5f; } }
     }
 }
