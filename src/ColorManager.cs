@@ -16,11 +16,6 @@ public class ColorManager : MonoBehaviour
     int _theme = -1;
     int _step;
 
-    public int theme
-    {
-        get { return _theme; }
-    }
-
     void Update()
     {
         if (colors == null || colors.Length == 0)

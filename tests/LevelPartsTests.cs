@@ -113,7 +113,9 @@ public class LevelPartsTests : GameTest {
         sr.sprite = Sprite.Create(new Texture2D(100, 100), new Rect(0, 0, 100, 100), new Vector2(1, 1));
         go.AddComponent<RepeatSpriteBoundary>();
         holder.SetActive(true);
-        Assert.Equal(6, go.transform.childCount);
+        int tiles = 0;
+        foreach (Transform tile in go.transform) tiles++;
+        Assert.Equal(6, tiles);
         Assert.False(sr.enabled);
         Assert.DoesNotContain("You forgot change the sprite pivot", output.ToString());
     }
