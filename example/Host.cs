@@ -107,7 +107,7 @@ public class Host {
         return true;
     }
 
-    /// <summary>The screen: active pages and layers, buttons with their state, labels, toggles, fields, and the run.</summary>
+    /// <summary>The screen: active pages and layers, the background, buttons with their state, labels, toggles, fields, and the run.</summary>
     public string Show() {
         var sb = new StringBuilder("--- screen ---\n");
         var shown = new List<string>();
@@ -118,6 +118,7 @@ public class Host {
             if (layer.gameObject.activeSelf && layer.name != "MenuLayer") shown.Add(layer.name);
         }
         sb.Append("pages: ").Append(string.Join(", ", shown)).Append('\n');
+        sb.Append("background: ").Append(Camera.main.backgroundColor).Append('\n');
         foreach (var c in Active<Component>(scene.canvas)) {
             var b = c as Button;
             var toggle = c.GetComponent<Toggle>();
@@ -136,8 +137,11 @@ public class Host {
         }
         var main = scene.main;
         if (main.gameplayPage.gameObject.activeSelf || main.gameoverPage.gameObject.activeSelf) {
-            sb.AppendFormat(CultureInfo.InvariantCulture, "run: meters {0:F0}, score {1}, hellometer {2:F1}{3}, credits {4}\n",
-                main.player.meters, main.player.score, main.hellometer.fillAmount, main.player.isKingOfHell ? ", King of Hell" : "", main.credits);
+            var at = main.player.transform.position;
+            var part = main.player.gameObject.activeSelf ? main.track.parts.Find(p => p.direction == main.player.transform.forward && p.Contains(at)) : null;
+            sb.AppendFormat(CultureInfo.InvariantCulture, "run: meters {0:F0}, score {1}, hellometer {2:F1}{3}, credits {4}{5}\n",
+                main.player.meters, main.player.score, main.hellometer.fillAmount, main.player.isKingOfHell ? ", King of Hell" : "", main.credits,
+                part == null ? "" : string.Format(CultureInfo.InvariantCulture, ", next turn in {0:F1} m", Vector3.Dot(part.end - at, part.direction)));
         }
         return sb.ToString();
     }

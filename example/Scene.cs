@@ -63,6 +63,11 @@ public class Scene {
         v.store = store; v.key = key; v.label = label;
     }
 
+    static void ToggleOn(Store store, string key, Button button) {
+        var v = button.gameObject.AddComponent<BoolToToggleView>();
+        v.store = store; v.key = key; v.toggle = button.gameObject.AddComponent<Toggle>();
+    }
+
     Store NewStore(string name, string defaults, bool persistent) {
         var store = Obj(name, root).AddComponent<Store>();
         store.persistent = persistent;
@@ -150,11 +155,7 @@ public class Scene {
         var options = new Dictionary<string, string> {
             { "ToggleMusic", "music" }, { "ToggleEffects", "effects" }, { "ToggleControlsRighthanded", "controlsRighthanded" },
             { "ToggleControlsFullscreen", "controlsFullscreen" }, { "ToggleRecReplay", "recReplay" } };
-        foreach (var o in options) {
-            var b = Trig(o.Key, optionsPage);
-            var view = b.gameObject.AddComponent<BoolToToggleView>();
-            view.store = settings; view.key = o.Value; view.toggle = b.gameObject.AddComponent<Toggle>();
-        }
+        foreach (var o in options) ToggleOn(settings, o.Value, Trig(o.Key, optionsPage));
 
         var couponsLabel = Label("CouponsLabel", couponsPage);
         var couponsField = Obj("CouponCode", couponsPage).AddComponent<InputField>();
@@ -169,12 +170,13 @@ public class Scene {
         Label("ControlsHelpText", controlsHelp, "Tap anywhere to turn");
 
         StringOn(settings, "highscore", Label("Highscore", gameoverPage));
+        StringOn(settings, "longestrun", Label("LongestRun", gameoverPage));
         Trig("PlayAgain", gameoverPage);
         InteractableOn(session, "canContinueRun", Trig("ContinuePlaying", gameoverPage));
         InteractableOn(session, "canShowRewardedVideo", Trig("ShowRewardedVideo", gameoverPage));
         ActiveOn(session, "hasRecReplay", Trig("WatchReplay", gameoverPage).gameObject);
         ActiveOn(session, "hasRecReplay", Trig("ShareReplay", gameoverPage).gameObject);
-        Trig("ToggleRecReplay", gameoverPage);
+        ToggleOn(settings, "recReplay", Trig("ToggleRecReplay", gameoverPage));
         Trig("Back", gameoverPage);
         var thumbnail = Obj("Thumbnail", gameoverPage).AddComponent<RawImage>();
 

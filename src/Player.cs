@@ -52,7 +52,7 @@ public class Player : MonoBehaviour
             return;
         }
 
-        if (Input.GetMouseButtonDown(0))
+        if (Input.GetMouseButtonDown(0) && Time.timeScale > 0)
         {
             _direction = _direction == Vector3.forward ? Vector3.right : Vector3.forward;
             transform.forward = _direction;
@@ -61,6 +61,7 @@ public class Player : MonoBehaviour
         var step = speed * Time.deltaTime;
         transform.position += _direction * step;
         meters += step;
+        Main.instance.track.CreateNeededParts();
 
         if (!Main.instance.track.Contains(transform.position))
         {

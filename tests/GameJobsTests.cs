@@ -1,5 +1,7 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Fenvaria;
 using OnePF;
 using UnityEngine;
@@ -36,17 +38,27 @@ public class GameJobsTests : GameTest {
         Assert.True(main.track.parts.Count > 3);
         var start = player.transform.position;
         PlacePowerup(start + 3 * Vector3.forward, Powerup.PowerupType.Gem, 2);
-        PlayRun(4);
+        var nextTurn = NextTurn();
+        host.Wait(0.5f);
+        Assert.Equal(nextTurn - 4, NextTurn(), 0);
+        PlayRun(16);
         Assert.True(Shown("GameoverPage"));
         Assert.True(player.score >= 2);
-        Assert.True(main.track.parts.IndexOf(player.GetSafePosition().trackPart) >= 4);
+        Assert.True(player.meters > 150);
+        Assert.True(main.track.parts.IndexOf(player.GetSafePosition().trackPart) >= 16);
         Assert.Equal(player.score, main.settings.Get<int>("highscore"));
-        Assert.Equal(Mathf.RoundToInt(player.meters), main.settings.Get<int>("longestrun"));
+        Assert.Contains("LongestRun: " + Mathf.RoundToInt(player.meters) + "\n", host.Show());
         Assert.Contains("Game/Run.Distance", output.ToString());
 
         var highscore = player.score;
         Restart();
         Assert.Equal(highscore, main.highscore);
+    }
+
+    float NextTurn() {
+        var m = Regex.Match(host.Show(), @"next turn in (-?[0-9.]+) m");
+        Assert.True(m.Success);
+        return float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
     }
 
     [Fact]
@@ -57,12 +69,14 @@ public class GameJobsTests : GameTest {
         host.Run("key Escape");
         Assert.True(Shown("PauseLayer"));
         var at = player.transform.position;
+        host.Run("tap");
         host.Wait(1);
         Assert.Equal(at, player.transform.position);
         Click("Resume");
         Assert.False(Shown("PauseLayer"));
-        host.Wait(0.2f);
-        Assert.NotEqual(at, player.transform.position);
+        host.Wait(1);
+        Assert.True(player.gameObject.activeSelf);
+        Assert.True(player.transform.position.z > at.z + 5);
         host.Run("key Escape");
         Click("Abort");
         host.Wait(1);
@@ -379,7 +393,7 @@ public class GameJobsTests : GameTest {
         Assert.Equal(colors[day % colors.Length], Camera.main.backgroundColor);
         main.config.Set("ColorManager.offset", 1);
         host.Frame();
-        Assert.Equal(colors[(day + 1) % colors.Length], Camera.main.backgroundColor);
+        Assert.Contains("background: " + colors[(day + 1) % colors.Length] + "\n", host.Show());
         main.config.Set("ColorManager.changeDaily", false);
         main.config.Set("ColorManager.changeDistance", 10f);
         host.Frame();
