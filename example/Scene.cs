@@ -250,13 +250,9 @@ public class Scene {
         m.couponsPageLabel = couponsLabel; m.couponsPageInputField = couponsField;
         m.couponsPageRedeemButton = redeem; m.couponsPageGetButton = getCoupon;
         m.feedbackRequester = feedback;
-        m.ombraExplodes1 = Template("OmbraExplodes1", prefabs, 2);
-        m.ombraExplodes2 = Template("OmbraExplodes2", prefabs, 2);
         m.gemCollect = Template("GemCollect", prefabs, 1);
         m.floatingText = Template("FloatingText", prefabs, 2.5f);
         m.floatingText.AddComponent<FloatingText>();
-        m.sparksFx1 = Template("SparksFx1", prefabs, 1);
-        m.sparksFx2 = Template("SparksFx2", prefabs, 1);
         m.continueMarker = Template("ContinueMarker", prefabs, -1);
         m.continueMarker.tag = "ContinueMarker";
         m.ghostHowl = new AudioClip("ghostHowl");

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public enum ADCVideoZoneType { None, Interstitial, V4VC }
+public enum ADCVideoZoneType { V4VC }
 
 public static class AdColony {
     public delegate void VideoFinishedDelegate(bool adWasShown);

@@ -29,7 +29,7 @@ namespace ChartboostSDK {
         public static readonly CBLocation Quit = new CBLocation("Quit");
     }
 
-    public enum CBImpressionError { Internal, NoAdFound, NetworkFailure }
+    public enum CBImpressionError { NoAdFound }
 
     public static class Chartboost {
         static readonly HashSet<CBLocation> _cached = new HashSet<CBLocation>();

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-public enum LeanTweenType { notUsed, linear, easeInQuad, easeOutQuad, easeInOutQuad }
+public enum LeanTweenType { linear, easeOutQuad, easeInOutQuad }
 
 public class LTDescr {
     public Action onComplete;
@@ -71,8 +71,6 @@ public static class LeanTween {
 
     public static float Ease(LeanTweenType ease, float k) {
         switch (ease) {
-        case LeanTweenType.easeInQuad:
-            return k * k;
         case LeanTweenType.easeOutQuad:
             return 1 - (1 - k) * (1 - k);
         case LeanTweenType.easeInOutQuad:

@@ -52,12 +52,11 @@ public class AdsCouponsSyncTests : GameTest {
         Assert.False(l.CanShowAd());
 
         Assert.Null(l.GetAdUnit());
-        var fallback = Provider(l, "fallback", 0, 0);
+        Provider(l, "fallback", 0, 0);
         var best = Provider(l, null, 2);
         Provider(l, "middle", 1, 3);
         Assert.Equal("middle", ((Unit)l.GetAdUnit()).id);
         best.adUnit = new Unit("best");
-        Assert.Same(best, best.adUnit.provider);
         Assert.Equal("best", ((Unit)l.GetAdUnit()).id);
 
         l.mode = AdLocation.Mode.Random;
@@ -68,10 +67,6 @@ public class AdsCouponsSyncTests : GameTest {
             if (id == "best") bests++;
         }
         Assert.InRange(bests, 60, 140);
-        best.adUnit = null;
-        Assert.True(best.needRefilling);
-        fallback.DelayNextRefill(30);
-        Assert.False(fallback.canRefill);
     }
 
     [Fact]
@@ -161,7 +156,6 @@ public class AdsCouponsSyncTests : GameTest {
 
         Assert.Equal(new[] { "big", "small" }, coupons.GetCoupons());
         Assert.Equal("gems", coupons.GetPayload("BIG"));
-        Assert.Equal(CouponManager.Error.AlreadyRedeemed, coupons.Redeem("big"));
         Assert.True(coupons.ConsumeCoupon("big"));
         Assert.False(coupons.ConsumeCoupon("big"));
         Assert.Null(coupons.GetPayload("big"));

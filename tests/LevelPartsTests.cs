@@ -92,14 +92,21 @@ public class LevelPartsTests : GameTest {
         host.Wait(1);
         float t = Time.time;
 
-        var y = fluctuate.transform.position.y - near.y;
-        Assert.InRange(y, -1f, 1f);
         Assert.InRange(pulsate.transform.localScale.x, 0.9f, 1.1f);
         Assert.Equal(1 + 0.1f * Mathf.Sin(t), pulsate.transform.localScale.x, 4);
         var expected = Quaternion.AngleAxis(90 * (t - t0 + Host.FrameSeconds), Vector3.up);
         Assert.Equal(expected.y, rotate.transform.localRotation.y, 2);
         Assert.Equal(10 * Mathf.Cos(t), ((RectTransform)oscillate.transform).anchoredPosition.y, 3);
         Assert.Equal(0.2f + 0.8f * Mathf.Sin(t), sprite.GetComponent<SpriteRenderer>().color.a, 4);
+
+        float low = 1, high = -1;
+        for (int i = 0; i < 130; i++) {
+            host.Frame();
+            low = Mathf.Min(low, fluctuate.transform.position.y - near.y);
+            high = Mathf.Max(high, fluctuate.transform.position.y - near.y);
+        }
+        Assert.InRange(low, -1f, -0.99f);
+        Assert.InRange(high, 0.99f, 1f);
     }
 
     [Fact]
@@ -114,7 +121,10 @@ public class LevelPartsTests : GameTest {
         go.AddComponent<RepeatSpriteBoundary>();
         holder.SetActive(true);
         int tiles = 0;
-        foreach (Transform tile in go.transform) tiles++;
+        foreach (Transform tile in go.transform) {
+            tiles++;
+            Assert.Equal(new Vector3(1, 1, 0), tile.GetComponent<SpriteRenderer>().bounds.size);
+        }
         Assert.Equal(6, tiles);
         Assert.False(sr.enabled);
         Assert.DoesNotContain("You forgot change the sprite pivot", output.ToString());

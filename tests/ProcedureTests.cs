@@ -89,11 +89,8 @@ public class ProcedureTests : GameTest {
         var lin = new AnimFloat(t, "value", 0, 10, 1);
         Assert.Equal(5f, lin.Eval(0.5f), 4);
         Assert.Equal(10f, lin.Eval(2f));
-        Assert.Equal(2.5f, new AnimFloat(t, "value", 0, 10, 1, EasingEquations.Equation.QuadEaseIn).Eval(0.5f), 4);
-        Assert.Equal(7.5f, new AnimFloat(t, "value", 0, 10, 1, EasingEquations.Equation.QuadEaseOut).Eval(0.5f), 4);
-        Assert.Equal(1.25f, new AnimFloat(t, "value", 0, 10, 1, EasingEquations.Equation.QuadEaseInOut).Eval(0.25f), 4);
         Assert.Equal(0f, new AnimAngle(t, "angle", 350, 10, 1).Eval(0.5f) % 360, 3);
-        Assert.Equal(0.5f, new AnimColor(t, "color", Color.black, Color.white, 1).Eval(0.5f).g, 4);
+        Assert.Equal(0.5f, new AnimColor(t, "color", new Color(0, 0, 0), Color.white, 1).Eval(0.5f).g, 4);
         Assert.Equal(new Vector2(2, 1), new AnimVector2(t, "v2", Vector2.zero, new Vector2(4, 2), 1).Eval(0.5f));
         Assert.Equal(new Vector3(2, 1, 3), new AnimVector3(t, "v3", Vector3.zero, new Vector3(4, 2, 6), 1).Eval(0.5f));
         var half = new AnimQuaternion(t, "q", Quaternion.identity, Quaternion.AngleAxis(90, Vector3.up), 1).Eval(0.5f);

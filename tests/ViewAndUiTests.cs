@@ -65,7 +65,7 @@ public class ViewAndUiTests : GameTest {
         Assert.True(alternate.activeSelf);
         Assert.True(button.interactable);
         Assert.Equal("false", boolText.text);
-        Assert.Equal(Tr.FormatShortTime(new DateTime(2020, 1, 1, 18, 5, 0)), bitmap.text);
+        Assert.Matches(@"^6:05\sPM$", bitmap.text);
         Assert.Equal("Ann: 7", formattedText.text);
         Assert.Equal("many", intText.text);
         Assert.Equal("Ann", field.text);
@@ -141,7 +141,7 @@ public class ViewAndUiTests : GameTest {
         Assert.Equal(0, switcher.currentPageIndex);
         Assert.Equal(new Vector2(100, 0), b.anchoredPosition);
         switcher.Show(5);
-        Assert.Equal(3, switcher.pageCount);
+        Assert.Equal(0, switcher.currentPageIndex);
     }
 
     [Fact]

@@ -12,10 +12,9 @@ namespace UnityEngine {
     }
 
     public class AudioSource : Behaviour {
-        public AudioClip clip;
         public float pitch = 1f;
 
-        public void Play() { Played(clip, 1f); }
+        public void Play() { Played(null, 1f); }
 
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { Played(clip, volumeScale); }
 
@@ -24,8 +23,8 @@ namespace UnityEngine {
         }
     }
 
-    public enum TextureFormat { ARGB32, RGBA32, RGB24 }
-    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureFormat { ARGB32, RGBA32 }
+    public enum TextureWrapMode { Clamp }
 
     public class Texture2D : Object {
         public Texture2D(int width, int height, TextureFormat format = TextureFormat.RGBA32, bool mipmap = true) {
@@ -88,7 +87,7 @@ namespace UnityEngine {
 
     /// <summary>Falls under gravity.</summary>
     public class Rigidbody : Component {
-        public Vector3 velocity;
+        Vector3 velocity;
 
         internal override void EngineStep(float dt) {
             velocity += new Vector3(0, -9.81f, 0) * dt;

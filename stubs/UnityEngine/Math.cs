@@ -3,12 +3,11 @@ using System;
 
 namespace UnityEngine {
     public static class Mathf {
-        public const float PI = (float)Math.PI;
-        public const float Deg2Rad = PI / 180f;
+        internal const float Deg2Rad = (float)Math.PI / 180f;
 
         public static float Sin(float f) { return (float)Math.Sin(f); }
         public static float Cos(float f) { return (float)Math.Cos(f); }
-        public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
+        internal static float Sqrt(float f) { return (float)Math.Sqrt(f); }
         public static float Abs(float f) { return Math.Abs(f); }
         public static float Min(float a, float b) { return a < b ? a : b; }
         public static int Min(int a, int b) { return a < b ? a : b; }
@@ -16,7 +15,7 @@ namespace UnityEngine {
         public static int Max(int a, int b) { return a > b ? a : b; }
         public static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
         public static int Clamp(int v, int min, int max) { return v < min ? min : v > max ? max : v; }
-        public static float Clamp01(float v) { return Clamp(v, 0f, 1f); }
+        internal static float Clamp01(float v) { return Clamp(v, 0f, 1f); }
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
         public static float Round(float f) { return (float)Math.Round(f, MidpointRounding.ToEven); }
         public static int RoundToInt(float f) { return (int)Math.Round(f, MidpointRounding.ToEven); }
@@ -58,9 +57,9 @@ namespace UnityEngine {
         public static Vector3 forward { get { return new Vector3(0, 0, 1); } }
         public static Vector3 right { get { return new Vector3(1, 0, 0); } }
         public float magnitude { get { return Mathf.Sqrt(x * x + y * y + z * z); } }
-        public Vector3 normalized { get { var m = magnitude; return m > 1e-5f ? this / m : zero; } }
+        internal Vector3 normalized { get { var m = magnitude; return m > 1e-5f ? this / m : zero; } }
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
-        public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
+        internal static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
         public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
         public static Vector3 Cross(Vector3 a, Vector3 b) { return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x); }
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
@@ -96,7 +95,7 @@ namespace UnityEngine {
 
         public static Quaternion Inverse(Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
 
-        public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
+        static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
         /// <summary>Along the arc at constant angular speed, t clamped to 0..1, the short way round.</summary>
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t) {
@@ -167,7 +166,6 @@ namespace UnityEngine {
         public float r, g, b, a;
         public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color white { get { return new Color(1, 1, 1, 1); } }
-        public static Color black { get { return new Color(0, 0, 0, 1); } }
 
         /// <summary>Each channel blended, alpha too, t clamped to 0..1.</summary>
         public static Color Lerp(Color x, Color y, float t) {

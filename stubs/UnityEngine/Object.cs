@@ -212,7 +212,6 @@ namespace UnityEngine {
         public Transform transform { get { return gameObject.transform; } }
 
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-        public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
 
         internal void ResetState() {
             awoken = false;
@@ -253,7 +252,7 @@ namespace UnityEngine {
         Transform _parent;
         internal readonly List<Transform> children = new List<Transform>();
 
-        public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; } }
+        internal Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; } }
         public Quaternion localRotation { get { return _localRotation; } set { _localRotation = value; } }
         public Vector3 localScale { get { return _localScale; } set { _localScale = value; } }
 
@@ -262,7 +261,7 @@ namespace UnityEngine {
             set { SetParent(value, true); }
         }
 
-        public Quaternion rotation {
+        internal Quaternion rotation {
             get { return _parent is null ? _localRotation : _parent.rotation * _localRotation; }
             set { _localRotation = _parent is null ? value : Quaternion.Inverse(_parent.rotation) * value; }
         }
@@ -281,27 +280,28 @@ namespace UnityEngine {
             set { rotation = Quaternion.LookRotation(value); }
         }
 
-        public Vector3 TransformPoint(Vector3 p) {
+        internal Vector3 TransformPoint(Vector3 p) {
             return position + rotation * Vector3.Scale(lossyScale, p);
         }
 
-        public Vector3 InverseTransformPoint(Vector3 p) {
+        internal Vector3 InverseTransformPoint(Vector3 p) {
             var s = lossyScale;
             var q = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(s.x == 0 ? 0 : q.x / s.x, s.y == 0 ? 0 : q.y / s.y, s.z == 0 ? 0 : q.z / s.z);
         }
 
-        public void SetParent(Transform parent) { SetParent(parent, true); }
-
         public void SetParent(Transform parent, bool worldPositionStays) {
             var pos = position;
             var rot = rotation;
+            var scale = lossyScale;
             if (!(_parent is null)) _parent.children.Remove(this);
             _parent = parent;
             if (!(parent is null)) parent.children.Add(this);
             if (worldPositionStays) {
                 position = pos;
                 rotation = rot;
+                var s = parent is null ? Vector3.one : parent.lossyScale;
+                _localScale = new Vector3(s.x == 0 ? 0 : scale.x / s.x, s.y == 0 ? 0 : scale.y / s.y, s.z == 0 ? 0 : scale.z / s.z);
             }
             Engine.Sync(gameObject);
         }

@@ -71,7 +71,7 @@ namespace UnityEngine {
         public static void OpenURL(string url) { Console.WriteLine("[open url] " + url); }
     }
 
-    public enum KeyCode { None, Backspace, Tab, Return, Escape, Space, Menu, Mouse0 }
+    public enum KeyCode { Escape }
 
     public static class Input {
         internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();

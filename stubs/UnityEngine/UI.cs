@@ -25,8 +25,6 @@ namespace UnityEngine.Events {
 
 namespace UnityEngine.UI {
     public struct UIVertex {
-        public Vector3 position;
-        public Color color;
     }
 
     [RequireComponent(typeof(RectTransform))]
