@@ -11,7 +11,6 @@ using UnityEngine.UI;
 public class Scene {
     public GameObject root, canvas, pages;
     public Main main;
-    public Store settings, session, config;
 
     /// <summary>CONFIG_URL, COUPONS_URL and COUPONS_APP_ID point the game at its server; unset, the code's own defaults stay.</summary>
     public static Scene Build() {
@@ -89,9 +88,9 @@ public class Scene {
         var prefabs = new GameObject("Prefabs");
         prefabs.SetActive(false);
 
-        settings = NewStore("Settings", "Settings", true);
-        session = NewStore("Session", null, false);
-        config = NewStore("Config", "Config", false);
+        var settings = NewStore("Settings", "Settings", true);
+        var session = NewStore("Session", null, false);
+        var config = NewStore("Config", "Config", false);
         var sync = config.gameObject.AddComponent<RemoteSynchronizer>();
         sync.url = Env("CONFIG_URL");
 

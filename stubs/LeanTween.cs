@@ -69,7 +69,7 @@ public static class LeanTween {
         return d;
     }
 
-    public static float Ease(LeanTweenType ease, float k) {
+    static float Ease(LeanTweenType ease, float k) {
         switch (ease) {
         case LeanTweenType.easeOutQuad:
             return 1 - (1 - k) * (1 - k);

@@ -23,11 +23,7 @@ namespace UnityEngine {
         }
 
         public static Object Instantiate(Object original) {
-            var go = original as GameObject;
-            if (go != null) return go.Clone();
-            var c = (Component)original;
-            var map = c.gameObject.CloneMap();
-            return (Object)map[c];
+            return ((GameObject)original).Clone();
         }
 
         public static T Instantiate<T>(T original) where T : Object {
@@ -156,13 +152,9 @@ namespace UnityEngine {
             return list.ToArray();
         }
 
-        internal GameObject Clone() {
-            return (GameObject)CloneMap()[this];
-        }
-
         // Clones this object with its children and components as a new root; references among the
         // cloned parts point at the clones.
-        internal Dictionary<object, object> CloneMap() {
+        internal GameObject Clone() {
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             var root = CloneTree(this, null, map);
             foreach (var pair in map) {
@@ -177,7 +169,7 @@ namespace UnityEngine {
                 }
             }
             root.SetActive(_activeSelf);
-            return map;
+            return root;
         }
 
         static GameObject CloneTree(GameObject src, Transform parent, Dictionary<object, object> map) {

@@ -111,11 +111,9 @@ namespace UnityEngine {
         bool _read;
 
         public WWW(string url) {
-            this.url = url;
             _request = _client.GetAsync(url);
         }
 
-        public string url { get; private set; }
         public bool isDone { get { return _request.IsCompleted; } }
         public string text { get { Read(); return _text; } }
         public string error { get { Read(); return _error; } }

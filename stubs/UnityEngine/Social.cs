@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine {
     public class LocalUser {
-        public bool authenticated { get; internal set; }
+        internal bool authenticated;
 
         public void Authenticate(Action<bool> callback) {
             Engine.Later(() => {
