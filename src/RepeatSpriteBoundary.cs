@@ -56,6 +56,7 @@ public class RepeatSpriteBoundary : MonoBehaviour
         BoxCollider2D col = SpriteObject.AddComponent<BoxCollider2D>();
         float OffsetX = col.offset.x;
         float OffsetY = col.offset.y;
+        Destroy(col);
         if (OffsetX > 0 && OffsetY < 0)
             return SpriteAlignment.TopLeft;
         else if (OffsetX < 0 && OffsetY < 0)

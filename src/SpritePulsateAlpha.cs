@@ -13,7 +13,7 @@ public class SpritePulsateAlpha : MonoBehaviour {
 	
 	void Update () {
 		var color = _sr.color;
-		color.a = min + (max - min) * Mathf.Sin(pulsation * Time.time);
+		color.a = min + (max - min) * (Mathf.Sin(pulsation * Time.time) + 1) / 2;
 		_sr.color = color;
 	}
 }

@@ -263,7 +263,7 @@ public class Tr {
             var translation = line.Substring(pos + 1);
 
             // determine full key
-            var key = stack.Peek() + keyset;
+            var key = keyset != null ? stack.Peek() + keyset : null;
 
             if (key != null) {
                 // find sub-dictionary

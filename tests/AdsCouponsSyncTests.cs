@@ -150,7 +150,7 @@ public class AdsCouponsSyncTests : GameTest {
         Assert.Equal(CouponManager.Error.ServerError, RedeemAt(coupons, ServeText("not json"), "a"));
         Assert.Equal(CouponManager.Error.ServerError, RedeemAt(coupons, ServeText("{\"answer\": 1}"), "a"));
         Assert.Equal(CouponManager.Error.ServerError, RedeemAt(coupons, ServeText(""), "a"));
-        Assert.Equal(CouponManager.Error.Expired, RedeemAt(coupons, ServeText("{\"status\": \"revoked\"}"), "a"));
+        Assert.Equal(CouponManager.Error.ServerError, RedeemAt(coupons, ServeText("{\"status\": \"revoked\"}"), "a"));
         Assert.Equal(CouponManager.Error.Ok, RedeemAt(coupons, ServeText("{\"status\": \"success\", \"payload\": \"gems\"}"), "  Big "));
         Assert.Equal(CouponManager.Error.Ok, RedeemAt(coupons, ServeText("{\"status\": \"success\"}"), "small"));
 

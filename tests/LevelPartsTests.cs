@@ -97,7 +97,7 @@ public class LevelPartsTests : GameTest {
         var expected = Quaternion.AngleAxis(90 * (t - t0 + Host.FrameSeconds), Vector3.up);
         Assert.Equal(expected.y, rotate.transform.localRotation.y, 2);
         Assert.Equal(10 * Mathf.Cos(t), ((RectTransform)oscillate.transform).anchoredPosition.y, 3);
-        Assert.Equal(0.2f + 0.8f * Mathf.Sin(t), sprite.GetComponent<SpriteRenderer>().color.a, 4);
+        Assert.Equal(0.2f + 0.8f * (Mathf.Sin(t) + 1) / 2, sprite.GetComponent<SpriteRenderer>().color.a, 4);
 
         float low = 1, high = -1;
         for (int i = 0; i < 130; i++) {

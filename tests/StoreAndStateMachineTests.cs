@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml.Linq;
 using Fenvaria;
 using UnityEngine;
@@ -20,39 +21,49 @@ public class StoreAndStateMachineTests : GameTest {
 
     [Fact]
     public void TypedValuesRoundTripThroughXmlAndMergeFiresChanged() {
-        var a = NewStore("A");
-        var when = new DateTime(2024, 2, 29, 13, 45, 10);
-        a.Set("i", 42);
-        a.Set("f", 2.5f);
-        a.Set("s", "text <&>");
-        a.Set("b", true);
-        a.Set("d", when);
-        a.Set("v2", new Vector2(1, 2));
-        a.Set("v3", new Vector3(1, 2, 3));
-        a.Set("v4", new Vector4(1, 2, 3, 4));
-        a.Set("x", new XElement("conf", new XAttribute("k", "v")));
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try {
+            var a = NewStore("A");
+            var when = new DateTime(2024, 2, 29, 13, 45, 10);
+            a.Set("i", 42);
+            a.Set("f", 2.5f);
+            a.Set("s", "text <&>");
+            a.Set("b", true);
+            a.Set("d", when);
+            a.Set("v2", new Vector2(1.5f, 2));
+            a.Set<string>("n", null);
+            a.Set("v3", new Vector3(1, 2, 3));
+            a.Set("v4", new Vector4(1, 2, 3, 4));
+            a.Set("x", new XElement("conf", new XAttribute("k", "v")));
 
-        var b = NewStore("B");
-        var changed = new List<string>();
-        b.changed += changed.Add;
-        b.Merge(a.ToXml());
-        Assert.Equal(42, b.Get<int>("i"));
-        Assert.Equal(2.5f, b.Get<float>("f"));
-        Assert.Equal("text <&>", b.Get<string>("s"));
-        Assert.True(b.Get<bool>("b"));
-        Assert.Equal(when, b.Get<DateTime>("d"));
-        Assert.Equal(new Vector2(1, 2), b.Get<Vector2>("v2"));
-        Assert.Equal(new Vector3(1, 2, 3), b.Get<Vector3>("v3"));
-        Assert.Equal(4f, b.Get<Vector4>("v4").w);
-        Assert.Equal("v", b.Get<XElement>("x").Attribute("k").Value);
-        Assert.Equal(9, changed.Count);
-        Assert.Equal(7, b.Get("missing", 7));
+            var b = NewStore("B");
+            var changed = new List<string>();
+            b.changed += changed.Add;
+            b.Merge(a.ToXml());
+            Assert.Equal(42, b.Get<int>("i"));
+            Assert.Equal(2.5f, b.Get<float>("f"));
+            Assert.Equal("text <&>", b.Get<string>("s"));
+            Assert.True(b.Get<bool>("b"));
+            Assert.Equal(when, b.Get<DateTime>("d"));
+            Assert.Equal(new Vector2(1.5f, 2), b.Get<Vector2>("v2"));
+            Assert.False(b.HasKey("n"));
+            Assert.Equal(new Vector3(1, 2, 3), b.Get<Vector3>("v3"));
+            Assert.Equal(4f, b.Get<Vector4>("v4").w);
+            Assert.Equal("v", b.Get<XElement>("x").Attribute("k").Value);
+            Assert.Equal(9, changed.Count);
+            Assert.Equal(7, b.Get("missing", 7));
 
-        b.Merge("<store><entry type=\"int\" value=\"1\"/><entry key=\"k\" type=\"nosuchtype\" value=\"1\"/><other key=\"o\"/></store>");
-        Assert.False(b.HasKey("k"));
-        Assert.False(b.HasKey("o"));
-        Assert.True(b.Remove("i"));
-        Assert.False(b.HasKey("i"));
+            b.Merge("<store><entry key=\"f\" type=\"float\" value=\"0.5\"/></store>");
+            Assert.Equal(0.5f, b.Get<float>("f"));
+            b.Merge("<store><entry type=\"int\" value=\"1\"/><entry key=\"k\" type=\"nosuchtype\" value=\"1\"/><other key=\"o\"/></store>");
+            Assert.False(b.HasKey("k"));
+            Assert.False(b.HasKey("o"));
+            Assert.True(b.Remove("i"));
+            Assert.False(b.HasKey("i"));
+        } finally {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
@@ -128,6 +139,14 @@ public class StoreAndStateMachineTests : GameTest {
         Assert.Equal(new[] { "exit d", "resume a ", "exit a" }, log);
         Assert.True(m.IsEmpty());
         Assert.False(m.Trigger("t"));
+
+        var g = new Recorder("g");
+        m.Enter(g);
+        m.Enter(new Recorder("h"));
+        log.Clear();
+        g.GoTo(new Recorder("i"));
+        Assert.Equal(new[] { "exit h", "resume g ", "exit g", "enter i" }, log);
+        m.Exit();
 
         m.Enter(new ObjectState<List<string>>());
         m.Enter(new Recorder("e"));

@@ -178,6 +178,10 @@ public class ViewAndUiTests : GameTest {
         UiAnimation.Play(child.gameObject, "close");
         Engine.Frame(1.1f);
         Assert.False(child.gameObject.activeSelf);
+        bool unanswered = false;
+        UiAnimation.Play(child.gameObject, "shake", () => unanswered = true);
+        Assert.True(unanswered);
+        Assert.False(UiAnimation.AreAnimationsPlaying());
         bool nothing = false;
         UiAnimation.Play(new GameObject("Empty"), "open", () => nothing = true);
         Assert.True(nothing);

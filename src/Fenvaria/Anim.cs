@@ -186,7 +186,7 @@ namespace Fenvaria
 			if (t < _t0) 
 				return _v0;
 			
-			if (t > _t1)
+			if (t >= _t1)
 				return _v1;
 			
 			float k = (t - _t0) / (_t1 - _t0);

@@ -117,7 +117,7 @@ namespace Fenvaria
 
                 if (status != "success")
                 {
-                    ReportErrorAndExit(Error.Expired);
+                    ReportErrorAndExit(Error.ServerError);
                     return;
                 }
 

@@ -35,8 +35,10 @@ namespace Fenvaria
 		
 		public override void OnStart() 
 		{
-			if (_methodInfo == null)
+			if (_methodInfo == null) {
+				Finish();
 				return;
+			}
 			
 			_methodInfo.Invoke(_target, _params);
 			

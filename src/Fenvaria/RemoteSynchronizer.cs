@@ -54,6 +54,7 @@ namespace Fenvaria {
 
 		void HandleRemoteSyncProcedureFinished(Procedure sender) {
 			sender.finished -= HandleRemoteSyncProcedureFinished;
+			_remoteSyncing = false;
 			var www = (ProcedureWww)sender;
 			if(www.success) {
 				Debug.Log("[i] Store remote sync ok");
@@ -88,7 +89,6 @@ namespace Fenvaria {
 					nextRemoteSyncTime = Time.time + _retryIntervalSeconds;
 				}
 			}
-			_remoteSyncing = false;
 		}
 	}
 }

@@ -45,6 +45,10 @@ namespace Fenvaria
         {
 			if (CanExit())
 			{
+				if (machine.HasChildren (this)) 
+				{
+					machine.Unwind (this);
+				}
             	machine.GoTo(newState, args);
 			}
         }

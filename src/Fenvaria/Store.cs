@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml.Linq;
 using UnityEngine;
 
@@ -170,7 +171,11 @@ public class Store : MonoBehaviour {
     /// Removes the value with specified key from store.
     /// </summary>
     public bool Remove(string key) {
-        return _db.Remove(key);
+        var removed = _db.Remove(key);
+        if (removed) {
+            FireChanged(key);
+        }
+        return removed;
     }
 
     /// <summary>
@@ -298,7 +303,7 @@ public class Store : MonoBehaviour {
     public XElement ToXElement() {
         var endoc = new XElement("store");
         foreach (var entry in _db) {
-            if (entry.Value is ComputedValue) {
+            if (entry.Value == null || entry.Value is ComputedValue) {
                 continue;
             }
             var xml = Encode(entry.Key, entry.Value);
@@ -460,7 +465,7 @@ public class Store : MonoBehaviour {
                 return defaultValue;
             }
             float val = 0;
-            if (float.TryParse(a.Value, out val)) {
+            if (float.TryParse(a.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out val)) {
                 return val;
             }
             return defaultValue;
@@ -491,12 +496,12 @@ public class Store : MonoBehaviour {
         }
 
         public override void Encode(object o, XElement e) {
-            e.Add(new XAttribute("value", ((float)o).ToString()));
+            e.Add(new XAttribute("value", ((float)o).ToString("R", CultureInfo.InvariantCulture)));
         }
 
         public override object Decode(XElement e) {
             float val = 0f;
-            if (float.TryParse(GetEncodedValue(e), out val)) {
+            if (float.TryParse(GetEncodedValue(e), NumberStyles.Float, CultureInfo.InvariantCulture, out val)) {
                 return val;
             }
             return 0f;

@@ -53,6 +53,16 @@ namespace Fenvaria
                     });
                 }
             }
+
+            if (tweens.Count == 0)
+            {
+                // No transition answered the trigger
+                numberOfAnimationsPlaying -= 1;
+                if (andThen != null)
+                {
+                    andThen();
+                }
+            }
         }
 
         public static bool AreAnimationsPlaying()
