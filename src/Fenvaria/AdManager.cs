@@ -59,14 +59,14 @@ namespace Fenvaria
 
 			machine.Trigger ("Update");
 
-			if (Time.time - _lastRefillTime > _refillIntervall) {
+			if (Time.time - _lastRefillTime > _refillInterval) {
 				_lastRefillTime = Time.time;
 				if (!_refilling)
 					Refill ();
 			}
 		}
 
-		float _refillIntervall = 1;
+		float _refillInterval = 1;
 		float _lastRefillTime;
 		bool _refilling;
 

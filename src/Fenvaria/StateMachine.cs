@@ -118,16 +118,16 @@ namespace Fenvaria
                 return;
             }
 
-            var curing = currentState;
-            _stack.Remove(curing);
-            curing.OnExit();
+            var exiting = currentState;
+            _stack.Remove(exiting);
+            exiting.OnExit();
             if (IsEmpty())
             {
                 return;
             }
 
-            var resuMing = currentState;
-            resuMing.OnResume(curing, retval);
+            var resuming = currentState;
+            resuming.OnResume(exiting, retval);
         }
 
         public void Unwind(ObjectState<T> toState)
@@ -171,9 +171,9 @@ namespace Fenvaria
 
             if (!IsEmpty())
             {
-                var curing = currentState;
+                var exiting = currentState;
                 _stack.Remove(currentState);
-                curing.OnExit();
+                exiting.OnExit();
             }
             _stack.Add(newState);
             newState.OnEnter(args);

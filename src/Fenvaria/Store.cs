@@ -301,15 +301,15 @@ public class Store : MonoBehaviour {
     /// Serialize to XML element.
     /// </summary>
     public XElement ToXElement() {
-        var endoc = new XElement("store");
+        var root = new XElement("store");
         foreach (var entry in _db) {
             if (entry.Value == null || entry.Value is ComputedValue) {
                 continue;
             }
             var xml = Encode(entry.Key, entry.Value);
-            endoc.Add(xml);
+            root.Add(xml);
         }
-        return endoc;
+        return root;
     }
 
     /// <summary>

@@ -79,11 +79,11 @@ public class StringView : MonoBehaviour {
     /// </summary>
     private void Refresh() {
         var val = store.Get<object>(key);
-        var cueedValue = val != null ? val.ToString() : string.Empty;
+        var text = val != null ? val.ToString() : string.Empty;
         if (format) {
-            cueedValue = string.Format(formatString, cueedValue);
+            text = string.Format(formatString, text);
         }
-        label.text = cueedValue;
+        label.text = text;
     }
 }
 }

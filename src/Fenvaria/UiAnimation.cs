@@ -30,9 +30,9 @@ namespace Fenvaria
             numberOfAnimationsPlaying += 1;
 
             g.SetActive(true);
-            foreach (var ab in transitions)
+            foreach (var transition in transitions)
             {
-                var tween = ab.Trigger(trigger);
+                var tween = transition.Trigger(trigger);
                 if (tween != null)
                 {
                     tweens.Add(tween);
