@@ -501,7 +501,7 @@ public class Main : MonoBehaviour {
     
     public void DoFloatingText(string text, Vector3 where)
     {
-        GameObject o = GameObject.Instantiate(instance.floatingText) as GameObject;
+        GameObject o = GameObject.Instantiate(instance.floatingText);
         o.transform.position = where + 5f * Vector3.up;
         o.transform.localScale = new Vector3(0.01f, 0.01f, 0.01f);
         o.SetActive(true);

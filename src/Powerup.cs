@@ -30,7 +30,7 @@ public class Powerup : MonoBehaviour
         var selfDestruct = gameObject.AddComponent<SelfDestruct>();
         selfDestruct.lifetime = 0;
 
-        var newSfx = GameObject.Instantiate(Main.instance.gemCollect) as GameObject;
+        var newSfx = GameObject.Instantiate(Main.instance.gemCollect);
         newSfx.SetActive(true);
         newSfx.transform.forward = transform.forward;
         newSfx.transform.position = transform.position;

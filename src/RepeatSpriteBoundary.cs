@@ -40,7 +40,7 @@ public class RepeatSpriteBoundary : MonoBehaviour
         {
             for (int x = 0; spriteSize.x * x < Mathf.Round(sprite.bounds.size.x); x++)
             {
-                var newSprite = Object.Instantiate(cloneGO) as GameObject;
+                var newSprite = Object.Instantiate(cloneGO);
                 newSprite.transform.position = transform.position - new Vector3(spriteSize.x * x, spriteSize.y * y, 0);
                 newSprite.transform.localScale = scale;
                 newSprite.transform.parent = transform;

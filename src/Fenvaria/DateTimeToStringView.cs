@@ -31,9 +31,7 @@ namespace Fenvaria {
 		void Refresh() {
 			// The second argument is the current local time, read fresh on every refresh.
 			var value = store.Get<DateTime>(key, System.DateTime.Now);
-			string s = null;
-			s = Tr.FormatShortTime(value);
-			label.text = s;
+			label.text = Tr.FormatShortTime(value);
 		}
 	}
 }
