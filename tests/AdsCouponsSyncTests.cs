@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Job 25: the rules of ad locations and the ad manager, coupon answers and errors, remote sync
+/// The rules of ad locations and the ad manager, coupon answers and errors, remote sync
 /// retries, and the fetch timeout.
 /// </summary>
 public class AdsCouponsSyncTests : GameTest {

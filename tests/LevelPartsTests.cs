@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Job 19: the parts for level prefabs, placed near the player in the example's scene.
+/// The parts for level prefabs, placed near the player in the example's scene.
 /// </summary>
 public class LevelPartsTests : GameTest {
     Vector3 near;

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Job 22: procedures run by the ProcedureManager, and the Anim tweens with easing.
+/// Procedures run by the ProcedureManager, and the Anim tweens with easing.
 /// </summary>
 public class ProcedureTests : GameTest {
     public ProcedureTests() {

@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 20 and 21: the Store and the ObjectStateMachine.
+/// The Store and the ObjectStateMachine.
 /// </summary>
 public class StoreAndStateMachineTests : GameTest {
     static Store NewStore(string name, bool persistent = false) {

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs 23 and 24: the store-bound views, Tr, and the page switcher and UI transitions.
+/// The store-bound views, Tr, and the page switcher and UI transitions.
 /// </summary>
 public class ViewAndUiTests : GameTest {
     readonly GameObject root = new GameObject("Root");

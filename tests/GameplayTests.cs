@@ -8,9 +8,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// One test for each job of the game (jobs 1-18), played through the example's scene and host.
+/// The game, played through the example's scene and host.
 /// </summary>
-public class GameJobsTests : GameTest {
+public class GameplayTests : GameTest {
     [Fact]
     public void StartShowsTitleWithDefaultsConfigAndLanguage() {
         StartGame();
